@@ -1,0 +1,32 @@
+using Hive;
+
+static class Program
+{
+    private static void Main(string[] args)
+    {
+
+        var FullConfigPath = Path.Combine(".", "config.json");
+        var _settings = Core.GameSettings.Load(FullConfigPath);
+
+        var gameEngine = new Core.Engine(_settings);
+        Core.UHPMessageHandler messageCommandHandler = new Core.UHPMessageHandler(
+            new Core.PlayCommand(gameEngine),
+            new Core.InfoCommand(gameEngine),
+            new Core.NewGameCommand(gameEngine),
+            new Core.PrintGameStrCommand(gameEngine),
+            new Core.SaveCommand(gameEngine),
+            new Core.LoadCommand(gameEngine),
+            new Core.ValidMovesCommand(gameEngine),
+            new Core.RunSimCommand(gameEngine),
+            new Core.OptionsCommand(gameEngine),
+            new Core.BestMoveCommand(gameEngine),
+            new Core.ReviewNextMoveCommand(gameEngine),
+            new Core.GetGameStateCommand(gameEngine)
+            );
+        messageCommandHandler.ParseMessage("help");
+        using (var gameView = new Hive.View(messageCommandHandler, _settings))
+        {
+            gameView.Run();
+        }
+    }
+}
