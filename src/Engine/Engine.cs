@@ -95,9 +95,9 @@ namespace Core
             {
                 using (StreamReader inputFile = new StreamReader(fileName))
                 {
-                    InitializeGame();
                     _gameSettings.WhiteStrategy = Strategies.Human;
                     _gameSettings.BlackStrategy = Strategies.Human;
+                    InitializeGame();
 
                     // [0] - BoardType
                     // [1] - BoardState

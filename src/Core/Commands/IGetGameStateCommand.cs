@@ -1,0 +1,6 @@
+namespace Core;
+
+public interface IGetGameStateCommand
+{
+    GameState Execute();
+}

@@ -1,0 +1,4 @@
+public interface IEngineStrategy
+{
+    Core.Move CalculateBestMove(Core.GameState gameState);
+}
