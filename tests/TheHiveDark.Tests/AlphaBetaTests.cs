@@ -43,7 +43,10 @@ public class AlphaBetaTests
 
         // Both AI play a whole game in the simulation, which is saved
         handler = CommandTests.Start(new GameSettings { WhiteStrategy = Strategies.AlphaBeta, BlackStrategy = Strategies.AlphaBeta });
-        File.Delete(Path.Combine("SaveFiles", "Game[0]_AlphaBetavsAlphaBeta"));
+        if (Directory.Exists("SaveFiles"))
+        {
+            File.Delete(Path.Combine("SaveFiles", "Game[0]_AlphaBetavsAlphaBeta"));
+        }
         Assert.Contains("Finished experiment 0", CommandTests.Run(handler, "runsim"));
         Assert.Matches("^Base;(WhiteWins|BlackWins|Draw);", File.ReadAllText(Path.Combine("SaveFiles", "Game[0]_AlphaBetavsAlphaBeta")));
     }
