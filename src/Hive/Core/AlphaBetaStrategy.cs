@@ -41,8 +41,8 @@ public class AlphaBetaStrategy : IEngineStrategy
     // Negamax: the score of the position for the side to move
     private static int Search(GameState gameState, int depth, int alpha, int beta)
     {
-        // A pass can't be taken back, so a side without moves is scored as it stands
-        List<Move> moves = Engine.GameOverCheck(gameState) || depth == 0 ? new List<Move>() : Engine.GetValidMoves(gameState);
+        // PlayMove has set the BoardState; a pass can't be taken back, so a side without moves is scored as it stands
+        List<Move> moves = depth == 0 ? new List<Move>() : Engine.GetValidMoves(gameState);
         if (moves.Count == 0)
         {
             return Evaluate(gameState, depth);

@@ -171,7 +171,7 @@ public class View : Game
             return;
         }
 
-        HexCoord? cell = _markedCells.Keys.Cast<HexCoord?>().FirstOrDefault(coord => IsInside(position, CellCentre(coord!.Value)));
+        HexCoord? cell = GetCellAt(_markedCells.Keys, position);
         if (cell != null)
         {
             Run("play " + _markedCells[cell.Value]);
@@ -202,20 +202,40 @@ public class View : Game
     // The piece in a hand, or on top of a stack, under the mouse
     private Piece GetPieceAt(Vector2 position)
     {
-        foreach (Piece piece in GetHand(TeamColor.White).Concat(GetHand(TeamColor.Black)))
+        foreach (var (piece, centre) in GetHandPieces())
         {
-            if (IsInside(position, HandCentre(piece)))
+            if (IsInside(position, centre))
             {
                 return piece;
             }
         }
-        HexCoord? cell = GameState.Grid.Keys.Cast<HexCoord?>().FirstOrDefault(coord => IsInside(position, CellCentre(coord!.Value)));
+        HexCoord? cell = GetCellAt(GameState.Grid.Keys, position);
         return cell == null ? Piece.NullPiece : Engine.GetTopPieceAtPosition(GameState, cell.Value);
     }
 
-    private List<Piece> GetHand(TeamColor color)
+    private HexCoord? GetCellAt(IEnumerable<HexCoord> cells, Vector2 position)
     {
-        return Enumerable.Range((int)color * 11, 11).Select(i => (Piece)i).Where(piece => !Engine.IsPieceInPlay(GameState, piece)).ToList();
+        foreach (HexCoord cell in cells)
+        {
+            if (IsInside(position, CellCentre(cell)))
+            {
+                return cell;
+            }
+        }
+        return null;
+    }
+
+    // Each player's pieces not yet played, in a column beside the board
+    private IEnumerable<(Piece Piece, Vector2 Centre)> GetHandPieces()
+    {
+        foreach (TeamColor color in new[] { TeamColor.White, TeamColor.Black })
+        {
+            int index = 0;
+            foreach (Piece piece in Enumerable.Range((int)color * 11, 11).Select(i => (Piece)i).Where(piece => !Engine.IsPieceInPlay(GameState, piece)))
+            {
+                yield return (piece, new Vector2(color == TeamColor.White ? 50 : 1150, 110 + 56 * index++));
+            }
+        }
     }
 
     private static bool IsInside(Vector2 position, Vector2 centre)
@@ -232,12 +252,6 @@ public class View : Game
     private Vector2 CellCentre(HexCoord coord)
     {
         return _boardOrigin + Offset(coord);
-    }
-
-    private Vector2 HandCentre(Piece piece)
-    {
-        TeamColor color = Enums.GetColor(piece);
-        return new Vector2(color == TeamColor.White ? 50 : 1150, 110 + 56 * GetHand(color).IndexOf(piece));
     }
 
     private Rectangle GetButtonArea(int index)
@@ -290,9 +304,9 @@ public class View : Game
             {
                 DrawHexagon(CellCentre(coord), Color.LimeGreen * 0.45f);
             }
-            foreach (Piece piece in GetHand(TeamColor.White).Concat(GetHand(TeamColor.Black)))
+            foreach (var (piece, centre) in GetHandPieces())
             {
-                DrawPiece(piece, HandCentre(piece), piece.ToString());
+                DrawPiece(piece, centre, piece.ToString());
             }
             DrawText($"{gameState.Turn} to move   Turn {gameState.GameHistory.GetTurnCount()}   {gameState.BoardState}", new Vector2(600, 775), Color.White);
         }
