@@ -22,7 +22,7 @@ namespace Core
             InitializeGame();
         }
 
-        public void InitializeGame()
+        public void InitializeGame(bool isAIToStart = true)
         {
             // Create new ConcurrentDictionary to store the grid to make sure that ParallelForLoop is Thread safe
             // Create Array to keep track of piece positions to improve speed efficiency from O(n) to O(1)
@@ -43,7 +43,7 @@ namespace Core
 
             // Used when PlayerWhite is AI and PlayerBlack is Player
             // This is to avoid the AI locking or loading when waiting for the move of the PlayerBlack
-            if (_currentGameState.PlayerWhite.IsAI() && !_currentGameState.PlayerBlack.IsAI())
+            if (isAIToStart && _currentGameState.PlayerWhite.IsAI() && !_currentGameState.PlayerBlack.IsAI())
             {
                 Play();
             }
@@ -95,6 +95,7 @@ namespace Core
             {
                 using (StreamReader inputFile = new StreamReader(fileName))
                 {
+                    _reviewerCache.Clear();
                     _gameSettings.WhiteStrategy = Strategies.Human;
                     _gameSettings.BlackStrategy = Strategies.Human;
                     InitializeGame();
@@ -126,7 +127,9 @@ namespace Core
         }
         public void CreateNewGame(string[]? input = null)
         {
-            InitializeGame();
+            // With a history to replay the AI starts only once it stands
+            bool hasHistory = input != null && input.Skip(3).Any(move => move != "");
+            InitializeGame(!hasHistory);
 
             if (input == null)
             {
@@ -164,6 +167,11 @@ namespace Core
             else
             {
                 throw new ArgumentException("Invalid BoardState!");
+            }
+
+            if (hasHistory && _currentGameState.Turn == TeamColor.White && _currentGameState.PlayerWhite.IsAI() && !_currentGameState.PlayerBlack.IsAI() && !GameOverCheck(_currentGameState))
+            {
+                Play();
             }
         }
 
@@ -747,8 +755,8 @@ namespace Core
         private static object ExistsValidPath(GameState gameState, HexCoord from, HexCoord? to = null, int? pathMaxLen = null)
         {
             int length = 0;
-            Queue<(HexCoord, int)> Q = new Queue<(HexCoord, int)>(); // level order traversal
-            Q.Enqueue((from, length));
+            Queue<(HexCoord, int, HexCoord)> Q = new Queue<(HexCoord, int, HexCoord)>(); // level order traversal, with the node each step came from
+            Q.Enqueue((from, length, from));
 
             // Piece needs to be popped before checking for GetNeighbours due to AntMove Path needing to start and end at the same position
             Piece fromPiece = gameState.Grid[from].Pop();
@@ -762,7 +770,7 @@ namespace Core
 
             while (Q.Count != 0)
             {
-                (HexCoord hexCoord, length) = Q.Dequeue();
+                (HexCoord hexCoord, length, HexCoord previous) = Q.Dequeue();
                 if (pathMaxLen != null && length > pathMaxLen)
                 {
                     break;
@@ -779,8 +787,8 @@ namespace Core
 
                 foreach (HexCoord neighbour in hexCoord.GetNeighbours())
                 {
-                    // Skip Nodes that are already visited
-                    bool isUnvisited = !visited.Contains(neighbour);
+                    // Skip Nodes that are already visited, a path of pathMaxLen (3) only may not step back onto its own nodes
+                    bool isUnvisited = pathMaxLen == null ? !visited.Contains(neighbour) : neighbour != previous && neighbour != from;
 
                     // Skip Nodes that are not free
                     bool isFree = !gameState.Grid.ContainsKey(neighbour) || gameState.Grid[neighbour].Count == 0;
@@ -793,7 +801,7 @@ namespace Core
 
                     if (isUnvisited && isFree && hasSlideIn && isNotIsolated)
                     {
-                        Q.Enqueue((neighbour, length + 1));
+                        Q.Enqueue((neighbour, length + 1, hexCoord));
                         visited.Add(neighbour);
 
                         if (to == null && (pathMaxLen == null || length + 1 == pathMaxLen))

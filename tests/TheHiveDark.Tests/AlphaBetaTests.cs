@@ -41,6 +41,9 @@ public class AlphaBetaTests
         handler = CommandTests.Start(new GameSettings { WhiteStrategy = Strategies.AlphaBeta });
         Assert.Contains("err Can not undo move of the opponent!", CommandTests.Run(handler, "newgame|undo"));
 
+        // or answers once a given history is replayed
+        Assert.Contains(";Black[2];wA1;bA1 wA1-;w", CommandTests.Run(handler, "newgame Base;InProgress;White[2];wA1;bA1 wA1-"));
+
         // Both AI play a whole game in the simulation, which is saved
         handler = CommandTests.Start(new GameSettings { WhiteStrategy = Strategies.AlphaBeta, BlackStrategy = Strategies.AlphaBeta });
         if (Directory.Exists("SaveFiles"))

@@ -71,6 +71,10 @@ public class CommandTests
         Assert.Equal("Base;InProgress;Black[2];wS1;bS1 wS1-;wQ -wS1", File.ReadAllText(Path.Combine("SaveFiles", "commandtest")).Trim());
 
         Assert.Contains("Base;InProgress;Black[1];wS1" + Environment.NewLine, Run(handler, "load " + Path.Combine("SaveFiles", "commandtest") + "|reviewnext|reviewnext|reviewprev"));
+
+        // A second load reviews only its own moves
+        Run(handler, "newgame Base;InProgress;Black[1];wG1|save commandtest2");
+        Assert.Contains("err Stack empty.", Run(handler, "load " + Path.Combine("SaveFiles", "commandtest") + "|load " + Path.Combine("SaveFiles", "commandtest2") + "|reviewnext|reviewnext"));
     }
 
     [Fact]

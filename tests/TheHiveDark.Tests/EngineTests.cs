@@ -68,6 +68,7 @@ public class EngineTests
     [InlineData(Line + ";wB1 -wQ;bB1 bQ-", Piece.wB1, "-1,-1 -1,0 -2,1")]
     [InlineData(Line + ";wG1 -wQ;bB1 bQ-", Piece.wG1, "4,0")]
     [InlineData(Line + ";wS2 -wQ;bB1 bQ-", Piece.wS2, "0,1 1,-1")]
+    [InlineData("Base;InProgress;Black[6];wA1;bS1 /wA1;wA2 wA1/;bB1 /bS1;wA3 wA2-;bS2 \\bB1;wQ \\wA2;bQ -bB1;wA3 /wQ;bG1 -bS2;wB1 -wA3", Piece.bS2, "-1,-2 -2,-1 -3,0 -4,1")]
     [InlineData(Line + ";wA1 -wQ;bB1 bQ-", Piece.wA1, "-1,-1 -1,1 -2,1 0,-1 0,1 1,-1 1,1 2,-1 2,1 3,-1 3,1 4,-1 4,0")]
     public void EachPieceMovesByItsRule(string gameString, Piece piece, string expected)
     {

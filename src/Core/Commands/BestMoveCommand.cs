@@ -11,10 +11,8 @@ public class BestMoveCommand : ICommand
 
     public void Execute(string[] input)
     {
-        if (input == null)
-        {
-            throw new ArgumentException("Invalid arguments");
-        }
+        // Without arguments the AlphaBeta agent decides with depth 3
+        input ??= new[] { "depth", "3" };
 
         if (input[0] == "time")
         {

@@ -70,10 +70,6 @@ public class UHPMessageHandler
                 {
                     input = new[] { "pass" };
                 }
-                else if (name == "bestmove")
-                {
-                    input ??= new[] { "depth", "3" };
-                }
 
                 if (name == "undo" || name == "reviewprev")
                 {
