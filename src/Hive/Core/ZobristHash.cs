@@ -27,7 +27,7 @@ public class ZobristHash
         zobristTable = new ulong[dimension, dimension, _maxPieceNum, _maxStackHeight];
         InitializeZobristTable();
         _turnHash = new ulong[2];
-        _InitializeTurnHash();
+        InitializeTurnHash();
     }
 
     private void InitializeZobristTable()
@@ -47,7 +47,7 @@ public class ZobristHash
         }
     }
 
-    private void _InitializeTurnHash()
+    private void InitializeTurnHash()
     {
 
         for (int i = 0; i < 2; i++)
