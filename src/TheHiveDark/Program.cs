@@ -5,10 +5,10 @@ static class Program
     private static void Main(string[] args)
     {
 
-        var FullConfigPath = Path.Combine(".", "config.json");
-        var _settings = Core.GameSettings.Load(FullConfigPath);
+        var fullConfigPath = Path.Combine(".", "config.json");
+        var settings = Core.GameSettings.Load(fullConfigPath);
 
-        var gameEngine = new Core.Engine(_settings);
+        var gameEngine = new Core.Engine(settings);
         Core.UHPMessageHandler messageCommandHandler = new Core.UHPMessageHandler(
             new Core.PlayCommand(gameEngine),
             new Core.InfoCommand(gameEngine),
@@ -24,7 +24,7 @@ static class Program
             new Core.GetGameStateCommand(gameEngine)
             );
         messageCommandHandler.ParseMessage("help");
-        using (var gameView = new Hive.View(messageCommandHandler, _settings))
+        using (var gameView = new Hive.View(messageCommandHandler, settings))
         {
             gameView.Run();
         }
