@@ -38,6 +38,6 @@ public class Message
         timer = Duration;
     }
 
-    public bool isExpired => timer <= TimeSpan.Zero;
+    public bool IsExpired => timer <= TimeSpan.Zero;
 
 }

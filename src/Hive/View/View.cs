@@ -142,7 +142,7 @@ public class View : Game
         {
             message.Update(gameTime);
         }
-        _messages.RemoveAll(message => message.isExpired);
+        _messages.RemoveAll(message => message.IsExpired);
 
         // The board is centred on its pieces
         List<HexCoord> cells = GameState.Grid.Keys.ToList();
