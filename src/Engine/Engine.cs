@@ -421,7 +421,7 @@ namespace Core
             return _gameSettings;
         }
 
-        public void UpdatedGameSettings(GameSettings newSettings)
+        public void UpdateGameSettings(GameSettings newSettings)
         {
             _gameSettings = newSettings;
         }

@@ -89,7 +89,7 @@ public class OptionsCommand : ICommand
                                 throw new ArgumentException("Unknown option type");
                         }
                         Console.WriteLine($"{attribute.Description.Split(';')[0]};{attribute.Description.Split(';')[1]};{optionValue};{attribute.Description.Split(';')[3]};{string.Join(";", attribute.Description.Split(';').Skip(4))}");
-                        _engine.UpdatedGameSettings(settings);
+                        _engine.UpdateGameSettings(settings);
 
                     }
                     catch (Exception ex)
