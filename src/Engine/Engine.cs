@@ -127,7 +127,7 @@ namespace Core
         }
         public void CreateNewGame(string[]? input = null)
         {
-            // With a history to replay the AI starts only once it stands
+            // With a history to replay, the White AI starts only after the history is replayed
             bool hasHistory = input != null && input.Skip(3).Any(move => move != "");
             InitializeGame(!hasHistory);
 
